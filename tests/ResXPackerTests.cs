@@ -199,7 +199,7 @@ namespace ResXPackerTests
     {
       string repo=Path.Combine(root, "repo"), bin=Path.Combine(root, "bin");
       Sh("svnadmin", "create "+repo);
-      Sh("svn", "import -q -m sample "+dir+" file://"+repo);
+      Sh("svn", "import -q -m init "+dir+" file://"+repo);
       dir=Path.Combine(root, "wc");
       Sh("svn", "checkout -q file://"+repo+" "+dir);
       Directory.CreateDirectory(bin);
