@@ -1,11 +1,7 @@
 using System;
-
 using System.IO;
-
 using log4net;
-
 using log4net.Config;
-
 using ResXPackerNs;
 
 namespace ResXPackerExample
