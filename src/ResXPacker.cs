@@ -481,9 +481,11 @@ public class ResXPacker
 
             {
 
-              if((string)de.Key=="$this.Localizable") return (bool)de.Value;
+              if((string)de.Key=="$this.Localizable") { reader.Close(); return (bool)de.Value; }
 
             }
+
+            reader.Close();
 
             return true;
 
@@ -574,7 +576,8 @@ public class ResXPacker
     log.InfoFormat("Read input resx (invariant): {0}.", resx_inv);
 
     // RefreshStrs changes the process-wide current directory to the folder of the invariant resx,
-    // and later calls depend on that directory, so it is not restored here.
+    // so that file references in the resx resolve. It is not restored, so RefreshPrjs makes its
+    // paths full before the first resx is read.
     Environment.CurrentDirectory = Path.GetDirectoryName(resx_inv);
 
 
@@ -649,6 +652,9 @@ public class ResXPacker
 
         string val=(string)((ResXDataNode)enumer_inv.Value).GetValue((System.ComponentModel.Design.ITypeResolutionService)null);
 
+        // With an input language file, its value is the source text that Value keeps (see below).
+        if(enumer_in != null) val=(string)reader_in.GetObject(key) ?? val;
+
         string comment=((ResXDataNode)enumer_inv.Value).Comment;
 
         if(new_strval != null)
@@ -682,8 +688,8 @@ public class ResXPacker
 
           // A string that is new to the pack takes its starting Translation from the existing
           // output resx, so translations already in the project survive the first import. An empty
-          // output value is skipped and the Translation stays "".
-          if(enumer_out != null && (string)reader_out.GetObject(key) != "")
+          // or missing output value is skipped and the Translation stays "".
+          if(enumer_out != null && !String.IsNullOrEmpty((string)reader_out.GetObject(key)))
 
              strs[strs.Count-1].Translation=(string)reader_out.GetObject(key);
 
@@ -1207,9 +1213,9 @@ public class ResXPacker
 
       log.Error("Error at reading localization pack.", ex);
 
-      // When reading fails, Slns stays as it was and the run goes on, so the Writer call at the
-      // end replaces the pack file.
-      if(write) log.FatalFormat(Property.message_error_at_pack);
+      // When reading fails, Slns stays as it was. A write run stops here, so the pack file and its
+      // translations are kept; otherwise the run goes on and the Writer call makes a new pack.
+      if(write) { log.FatalFormat(Property.message_error_at_pack); throw; }
 
     }
 
@@ -1317,6 +1323,10 @@ public class ResXPacker
 
   {
 
+    solnname=Path.GetFullPath(solnname);
+
+    packname=Path.GetFullPath(packname);
+
     StreamReader sr=new StreamReader(solnname);
 
 
@@ -1398,6 +1408,8 @@ public class ResXPacker
       }
 
     }
+
+    sr.Close();
 
 
 
@@ -1762,9 +1774,9 @@ public class ResXPacker
 
   {
 
-    // Only single-digit placeholders such as {0} to {9} are matched. Each one in str1 must appear
-    // somewhere in str2, and with equal counts a repeat can hide a missing one: "{0}{0}" against
-    // "{0}{1}" returns true.
+    // Only single-digit placeholders such as {0} to {9} are matched. Each one in str1 must match
+    // its own one in str2, so a repeat cannot hide a missing one: "{0}{0}" against "{0}{1}"
+    // returns false.
     Regex reg= new Regex(@"\{[0-9]\}");
 
     MatchCollection mtch1=reg.Matches(str1);
@@ -1777,6 +1789,8 @@ public class ResXPacker
 
     int n=mtch1.Count;
 
+    bool[] used=new bool[n];
+
     for(int i=0; i<n; i++)
 
     {
@@ -1787,7 +1801,7 @@ public class ResXPacker
 
       {
 
-        if(mtch1[i].Value==mtch2[j].Value) break;  // Found param in str2.
+        if(!used[j] && mtch1[i].Value==mtch2[j].Value) { used[j]=true; break; }  // Found param in str2.
 
       }
 

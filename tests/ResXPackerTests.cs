@@ -52,8 +52,9 @@ namespace ResXPackerTests
       CopyDir(Path.Combine(dir, "Sample"), Path.Combine(dir, "Copy"));
       Edit("Copy/Form1.resx", "<value>True</value>", "<value>False</value>");
       AddProject("Copy\\Sample.csproj");
+      Environment.CurrentDirectory=dir;
 
-      ResXPacker.SlnVal pack=Run(false);
+      ResXPacker.SlnVal pack=Run(false, ".", "");
 
       ResXPacker.ResVal form=Res(pack, "Form1.resx");
       Assert.Equal(new[] { "$this.Text", "label1.Text" }, form.ListStrings.Select(str => str.Name));
@@ -94,6 +95,11 @@ namespace ResXPackerTests
       File.Delete(Path.Combine(dir, "pack.xml"));
       pack=Run(false, ".fr");
       Assert.Equal("Bonjour", Str(pack, "Form1.resx", "label1.Text").Value);
+      Str(pack, "Form1.resx", "label1.Text").Change("Hallo");
+      Save(pack);
+      pack=Run(false, ".fr");
+      Assert.Equal("Bonjour", Str(pack, "Form1.resx", "label1.Text").Value);
+      Assert.True(Str(pack, "Form1.resx", "label1.Text").Translated);
     }
 
     [Fact]
@@ -217,7 +223,7 @@ namespace ResXPackerTests
     }
 
     [Fact]
-    public void LogsBrokenPackAndResxAndGoesOn()
+    public void LogsBrokenPackAndResxAndKeepsPackOnWrite()
     {
       File.WriteAllText(Path.Combine(dir, "pack.xml"), "not a pack");
       File.WriteAllText(Path.Combine(dir, "Sample/Properties/Resources.resx"), "<root><data");
@@ -229,13 +235,14 @@ namespace ResXPackerTests
       Assert.Equal("Hello", Str(pack, "Form1.resx", "label1.Text").Value);
       Assert.Null(Res(pack, "Properties/Resources.resx"));
       File.WriteAllText(Path.Combine(dir, "pack.xml"), "not a pack");
-      Run(true);
+      Assert.Throws<InvalidOperationException>(() => Run(true));
       Assert.Contains("FATAL Error occurred at pack deserialize.", Logged());
+      Assert.Equal("not a pack", File.ReadAllText(Path.Combine(dir, "pack.xml")));
     }
 
-    ResXPacker.SlnVal Run(bool write, string baseext=".")
+    ResXPacker.SlnVal Run(bool write, string baseext=".", string at=null)
     {
-      ResXPacker.RefreshPrjs(Path.Combine(dir, "Sample.sln"), Path.Combine(dir, "pack.xml"), baseext, ".de", log,
+      ResXPacker.RefreshPrjs(Path.Combine(at ?? dir, "Sample.sln"), Path.Combine(at ?? dir, "pack.xml"), baseext, ".de", log,
         delegate(string prj_name, int without) { shown.Add(prj_name+"="+without); }, write);
       ResXPacker packer=new ResXPacker();
       packer.Reader(Path.Combine(dir, "pack.xml"), log, false);

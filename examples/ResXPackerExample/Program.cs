@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using log4net;
 using log4net.Config;
 using ResXPackerNs;
@@ -18,8 +17,7 @@ namespace ResXPackerExample
       ILog log=LogManager.GetLogger(typeof(Program));
 
       log.InfoFormat("svn.exe found: {0}.", ResXPacker.SvnTry());
-      // Full paths, because RefreshStrs changes the current directory.
-      ResXPacker.RefreshPrjs(Path.GetFullPath(args[0]), Path.GetFullPath(args[1]), args[2], args[3], log,
+      ResXPacker.RefreshPrjs(args[0], args[1], args[2], args[3], log,
         delegate(string prj_name, int without)
         { Console.WriteLine("Project {0}: {1} strings not translated so far.", prj_name, without); },
         args.Length > 4 && args[4]=="write");
