@@ -788,9 +788,7 @@ public class ResXPacker
 
         ResXDataNode node=(ResXDataNode)enumer_inv.Value;
 
-        string name=node.Name;
-
-        StrVal str_val=StrVal.GetStr(strs, name);
+        StrVal str_val=StrVal.GetStr(strs, node.Name);
 
         if(str_val != null) node.Comment=str_val.Comment;
 
@@ -1289,7 +1287,7 @@ public class ResXPacker
 
 
 
-  public delegate void ShowStatusDelegate(string prj2name,int without);
+  public delegate void ShowStatusDelegate(string prjname,int without);
 
 
 
@@ -1453,13 +1451,13 @@ public class ResXPacker
 
 
 
-    string soll_fulname=Path.GetFullPath(Path.Combine(Path.GetDirectoryName(prjname), resxname));
+    string resx_fulname=Path.GetFullPath(Path.Combine(Path.GetDirectoryName(prjname), resxname));
 
     bool is_dubl=false;
 
     foreach(ResXPacker.PrjVal prj1 in Slns.Prjs)
 
-      foreach(ResXPacker.ResVal rt in prj1.Resxs)
+      foreach(ResXPacker.ResVal rv in prj1.Resxs)
 
       {
 
@@ -1469,9 +1467,9 @@ public class ResXPacker
 
           // Entries are compared by full path, resolved against each project's own directory, so
           // one resx that is shared by several solutions or projects is detected.
-          string prj1_fulname=Path.GetFullPath(Path.Combine(Path.GetDirectoryName(prj1.Name), rt.Name));
+          string rv_fulname=Path.GetFullPath(Path.Combine(Path.GetDirectoryName(prj1.Name), rv.Name));
 
-          if(soll_fulname == prj1_fulname)
+          if(resx_fulname == rv_fulname)
 
           {
 
@@ -1592,11 +1590,11 @@ public class ResXPacker
 
       foreach(ResXPacker.ResVal rv in prj1.Resxs)
 
-        foreach(ResXPacker.StrVal rt in rv.ListStrings)
+        foreach(ResXPacker.StrVal str_val in rv.ListStrings)
 
         {
 
-          if(rt.IsTranslated()) num++;
+          if(str_val.IsTranslated()) num++;
 
         }
 
@@ -1630,7 +1628,7 @@ public class ResXPacker
 
       foreach(ResXPacker.ResVal rv in prj1.Resxs)
 
-        foreach(ResXPacker.StrVal rt in rv.ListStrings)
+        foreach(ResXPacker.StrVal str_val in rv.ListStrings)
 
           num++;
 
@@ -1666,11 +1664,11 @@ public class ResXPacker
 
       foreach(ResXPacker.ResVal rv in prj1.Resxs)
 
-        foreach(ResXPacker.StrVal rt in rv.ListStrings)
+        foreach(ResXPacker.StrVal str_val in rv.ListStrings)
 
         {
 
-          if(rt.Value != null) num+=rt.Value.Length;
+          if(str_val.Value != null) num+=str_val.Value.Length;
 
         }
 
@@ -1704,12 +1702,12 @@ public class ResXPacker
 
       foreach(ResXPacker.ResVal rv in prj1.Resxs)
 
-        foreach(ResXPacker.StrVal rt in rv.ListStrings)
+        foreach(ResXPacker.StrVal str_val in rv.ListStrings)
 
         {
 
             // Only approved strings are counted. An approved empty translation adds 0 characters.
-            if(rt.IsTranslated()) num+=rt.Translation.Length;
+            if(str_val.IsTranslated()) num+=str_val.Translation.Length;
 
         }
 
@@ -1733,7 +1731,7 @@ public class ResXPacker
 
   {
 
-    string[] dbl;
+    string[] msbuild_files;
 
     try
 
@@ -1743,14 +1741,14 @@ public class ResXPacker
 
 
 
-      dbl=Directory.GetFiles(Environment.SystemDirectory+"\\..\\Microsoft.NET\\",
+      msbuild_files=Directory.GetFiles(Environment.SystemDirectory+"\\..\\Microsoft.NET\\",
 
                                                   "MSBuild.exe", SearchOption.AllDirectories);
 
       // The first MSBuild.exe found under the framework directory is used. Search order decides
-      // which version wins, and when none is found, indexing dbl[0] throws and the method returns
-      // false.
-      Engine.GlobalEngine.BinPath=Path.GetDirectoryName(dbl[0]);
+      // which version wins, and when none is found, indexing msbuild_files[0] throws and the method
+      // returns false.
+      Engine.GlobalEngine.BinPath=Path.GetDirectoryName(msbuild_files[0]);
 
     }
 
