@@ -1,7 +1,8 @@
-// Stand-in for .NET Framework's MSBuild engine (Microsoft.Build.BuildEngine), which no registry
-// serves. It holds only what ResXPacker calls: it reads and writes the item groups of the project
-// file's own XML; imports, properties and conditions are not evaluated. Item paths are handed out
-// with this system's directory separator and written back with '\'.
+// Stand-in for .NET Framework's MSBuild engine (Microsoft.Build.BuildEngine); under Debian's Mono
+// engine AddNewItem never reaches the saved project. It holds only what ResXPacker calls: it reads
+// and writes the item groups of the project file's own XML; imports, properties and conditions are
+// not evaluated. Item paths are handed out with this system's directory separator and written back
+// with '\'.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
